@@ -33,7 +33,7 @@ namespace AutoUpdateTool
         /// <summary>
         /// 文件位置
         /// </summary>
-        string zipFile = Path.Combine(Directory.GetCurrentDirectory(), "temp.zip");
+        string zipFile = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "temp.zip");
         /// <summary>
         /// 下载文件路径
         /// </summary>
@@ -87,7 +87,7 @@ namespace AutoUpdateTool
                 string appDomainName = resultLocal.Item2.SoftName;//当前应用程序名称
                 string localToolPath = Path.Combine(dirPath, appDomainName + ".exe");//本地程序路径
                 //进行版本判断下载指定版本
-                if (File.Exists(localToolPath) && Convert.ToDouble(resultLocal.Item2.Version) >= Convert.ToDouble(resultRemote.Item2.Version))
+                if (File.Exists(localToolPath) && new Version(resultLocal.Item2.Version) >= new Version(resultRemote.Item2.Version))
                 {
                     if (resultLocal.Item1 && !string.IsNullOrEmpty(resultLocal.Item2.SoftName))
                     {
@@ -104,7 +104,7 @@ namespace AutoUpdateTool
                     this.tb_IntroduceContent.Text = resultRemote.Item2.UpdateContent;
                 }
                 this.lb_Status.Content = "获取新版本信息成功,开始下载文件!";
-                string targetDirPath = Directory.GetCurrentDirectory();
+                string targetDirPath = System.AppDomain.CurrentDomain.BaseDirectory;
                 DownloadZip(this.sourceUrl, targetDirPath, remoteXmlPath);
             }
             catch (Exception ex)
@@ -261,6 +261,7 @@ namespace AutoUpdateTool
             foreach (var process in processHelp)
             {
                 process.Kill();
+                process.WaitForExit();
             }
         }
         /// <summary>

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
 using Xunit;
 
 namespace Alrano.AutoUpdater.Tests
@@ -104,6 +105,20 @@ namespace Alrano.AutoUpdater.Tests
             ZipHelper.UnZip(zipPath, temp);
 
             Assert.Equal("new", File.ReadAllText(Path.Combine(temp, "Alrano", "bin", "Alrano.dll")));
+        }
+
+        [Fact]
+        public void UnZipCopyStepFailsWhenAFileCannotBeReplaced()
+        {
+            string source = Path.Combine(dir, "temp");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "Alrano.dll"), "new");
+            string target = Path.Combine(dir, "app");
+            //目标文件被占用：在其位置放一个文件夹，复制必然失败
+            Directory.CreateDirectory(target + "\\" + "Alrano.dll");
+            MethodInfo copyDirectory = typeof(DownloadHelper).GetMethod("CopyDirectory", BindingFlags.NonPublic | BindingFlags.Static);
+
+            Assert.Throws<TargetInvocationException>(() => copyDirectory.Invoke(null, new object[] { source, target }));
         }
     }
 }

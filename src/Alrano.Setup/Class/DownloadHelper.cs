@@ -165,7 +165,7 @@ namespace Alrano.AutoUpdater.Class
                         string strNewPath = targetPath + "\\" + Path.GetFileName(file);
                         File.Copy(file, strNewPath, true);
                     }
-                    catch (Exception e) { }
+                    catch (Exception e) { throw; }
                 }
                 //获取文件夹下所有子目录
                 string[] childDir = Directory.GetDirectories(sourcePath);
@@ -177,7 +177,7 @@ namespace Alrano.AutoUpdater.Class
             }
             catch (Exception ex)
             {
-                ;
+                throw;
             }
         }
         #endregion
