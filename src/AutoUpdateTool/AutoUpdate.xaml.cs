@@ -84,15 +84,15 @@ namespace AutoUpdateTool
                 string remoteXmlPath = resultLocal.Item2.VersionXml;//服务器地址
                 Tuple<bool, UpdateInfo> resultRemote = GetVersionInfo(remoteXmlPath);
                 string dirPath = System.AppDomain.CurrentDomain.BaseDirectory;//目录
-                string appDomainName = resultLocal.Item2.SoftName;//当前应用程序名称
-                string localToolPath = Path.Combine(dirPath, appDomainName + ".exe");//本地程序路径
+                string appName = resultLocal.Item2.SoftName;//当前应用程序名称
+                string localAppPath = Path.Combine(dirPath, appName + ".exe");//本地程序路径
                 //进行版本判断下载指定版本
-                if (File.Exists(localToolPath) && new Version(resultLocal.Item2.Version) >= new Version(resultRemote.Item2.Version))
+                if (File.Exists(localAppPath) && new Version(resultLocal.Item2.Version) >= new Version(resultRemote.Item2.Version))
                 {
                     if (resultLocal.Item1 && !string.IsNullOrEmpty(resultLocal.Item2.SoftName))
                     {
                         this.lb_Status.Content = "正在启动应用,请稍后!";
-                        if (StartMainProcess(localToolPath))
+                        if (StartMainProcess(localAppPath))
                         {
                             System.Windows.Application.Current.Shutdown();
                         }
@@ -187,7 +187,7 @@ namespace AutoUpdateTool
 
             bool unZipFlag = await Task.Run(() =>
             {
-                bool falg;
+                bool flag;
                 try
                 {
                     //解压缩文件
@@ -195,15 +195,15 @@ namespace AutoUpdateTool
                     {
                         this.lb_Status.Content = "正在解压文件...";
                     });
-                    falg = DownloadHelper.UnZip(targetDirPath, targetDirPath, this.proBar);
-                    if (falg)
+                    flag = DownloadHelper.UnZip(targetDirPath, targetDirPath, this.proBar);
+                    if (flag)
                     {
                         this.Dispatcher.Invoke(() =>
                         {
                             this.lb_Status.Content = "解压文件完成!";
                         });
                     }
-                    return falg;
+                    return flag;
                 }
                 catch (Exception ex)
                 {
@@ -231,9 +231,9 @@ namespace AutoUpdateTool
 
                     if (resultCurrent.Item1 && !string.IsNullOrEmpty(resultCurrent.Item2.SoftName))
                     {
-                        string appDomainName = resultCurrent.Item2.SoftName;//当前应用程序名称
-                        string localToolPath = Path.Combine(dirPath, appDomainName + ".exe");//本地程序路径
-                        if (StartMainProcess(localToolPath))
+                        string appName = resultCurrent.Item2.SoftName;//当前应用程序名称
+                        string localAppPath = Path.Combine(dirPath, appName + ".exe");//本地程序路径
+                        if (StartMainProcess(localAppPath))
                         {
                             System.Windows.Application.Current.Shutdown();
                         }
@@ -257,8 +257,8 @@ namespace AutoUpdateTool
         /// <param name="name">进程名称</param>
         private void KillProcess(string name)
         {
-            var processHelp = Process.GetProcessesByName(name);
-            foreach (var process in processHelp)
+            var processes = Process.GetProcessesByName(name);
+            foreach (var process in processes)
             {
                 process.Kill();
                 process.WaitForExit();

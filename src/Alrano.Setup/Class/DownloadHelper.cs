@@ -51,16 +51,16 @@ namespace Alrano.AutoUpdater.Class
             try
             {
                 string zipPath = Path.Combine(sourcePath, "temp.zip");
-                string tempFile = Path.Combine(targetPath, "temp");
+                string tempDir = Path.Combine(targetPath, "temp");
 
-                ZipHelper.UnZip(zipPath, tempFile);
+                ZipHelper.UnZip(zipPath, tempDir);
 
-                if (Directory.Exists(Path.Combine(tempFile, "Alrano")))
+                if (Directory.Exists(Path.Combine(tempDir, "Alrano")))
                 {
-                    tempFile = Path.Combine(tempFile, "Alrano");
+                    tempDir = Path.Combine(tempDir, "Alrano");
                 }
 
-                CopyDirectory(tempFile, sourcePath);
+                CopyDirectory(tempDir, sourcePath);
                 File.Delete(zipPath);
                 Directory.Delete(Path.Combine(targetPath, "temp"), true);
 
@@ -170,9 +170,9 @@ namespace Alrano.AutoUpdater.Class
                 //获取文件夹下所有子目录
                 string[] childDir = Directory.GetDirectories(sourcePath);
                 //循环查找子目录下的文件
-                foreach (string stirDir in childDir)
+                foreach (string childPath in childDir)
                 {
-                    CopyDirectory(stirDir, targetPath + "\\" + Path.GetFileName(stirDir));
+                    CopyDirectory(childPath, targetPath + "\\" + Path.GetFileName(childPath));
                 }
             }
             catch (Exception ex)
