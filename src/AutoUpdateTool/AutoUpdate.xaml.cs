@@ -104,8 +104,7 @@ namespace AutoUpdateTool
                     this.tb_IntroduceContent.Text = resultRemote.Item2.UpdateContent;
                 }
                 this.lb_Status.Content = "获取新版本信息成功,开始下载文件!";
-                string targetDirPath = System.AppDomain.CurrentDomain.BaseDirectory;
-                DownloadZip(this.sourceUrl, targetDirPath, remoteXmlPath);
+                DownloadZip(this.sourceUrl, dirPath, remoteXmlPath);
             }
             catch (Exception ex)
             {
@@ -155,7 +154,7 @@ namespace AutoUpdateTool
         {
             this.proBar.Minimum = 0;
             this.proBar.Maximum = 100;
-            this.proBar.Value = (double)e.ProgressPercentage;
+            this.proBar.Value = e.ProgressPercentage;
             this.lb_Status.Content = (e.BytesReceived / 1024).ToString() + "/" + (e.TotalBytesToReceive / 1024).ToString() + this.zipUnit;
         }
 
@@ -298,8 +297,7 @@ namespace AutoUpdateTool
             {
                 filePath = path + "VersionConfig.xml";
             }
-            Tuple<bool, UpdateInfo> result = DownloadHelper.GetConfigInfo(filePath);
-            return result;
+            return DownloadHelper.GetConfigInfo(filePath);
         }
         /// <summary>
         /// 获取文件总大小
@@ -371,7 +369,7 @@ namespace AutoUpdateTool
                 }
                 else
                 {
-                    this.proBar.Value = Convert.ToDouble(Math.Round(zipCompleteSize / zipTotalSize * 100, 2));
+                    this.proBar.Value = Math.Round(zipCompleteSize / zipTotalSize * 100, 2);
                     this.lb_Status.Content = zipCompleteSize.ToString() + "/" + zipTotalSize.ToString() + zipUnit;
                 }
             }

@@ -51,8 +51,6 @@ namespace Alrano.AutoUpdater.Class
             {
                 return;
             }
-            //文件对象
-            XDocument doc = new XDocument();
             //名称为"AutoConfig"根节点
             XElement rootElement = new XElement("AutoConfig");
 
@@ -66,7 +64,7 @@ namespace Alrano.AutoUpdater.Class
         }
 
         /// <summary>
-        /// 新增方法 保存xml 通过UpdateInfo属性保存
+        /// 保存xml 通过UpdateInfo属性保存
         /// </summary>
         /// <param name="path"></param>
         /// <param name="info"></param>
@@ -76,8 +74,6 @@ namespace Alrano.AutoUpdater.Class
             {
                 return;
             }
-            //文件对象
-            XDocument doc = new XDocument();
             //名称为"AutoConfig"根节点
             XElement rootElement = new XElement("AutoConfig");
 
@@ -135,8 +131,7 @@ namespace Alrano.AutoUpdater.Class
             {
                 return null;
             }
-            XElement rootElement = document.Root;
-            return rootElement;
+            return document.Root;
         }
 
         /// <summary>
